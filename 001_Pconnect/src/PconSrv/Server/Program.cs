@@ -70,21 +70,22 @@ namespace PconSrv.Server
 
             // With Close removed from the system menu, users leave through ESC, which lets the
             // loop reach HandleLogout before the process ends.
-            DeleteMenu(GetSystemMenu(GetConsoleWindow(), false), SC_CLOSE, MF_BYCOMMAND); // Disable Close Button
+            if (OperatingSystem.IsWindows())
+                DeleteMenu(GetSystemMenu(GetConsoleWindow(), false), SC_CLOSE, MF_BYCOMMAND); // Disable Close Button
 
 
             ResultPack res = new ResultPack();
-            _httpClient = new HttpClient { BaseAddress = new Uri("https://relay-server.example") };
-            _httpClientCylara = new HttpClient { BaseAddress = new Uri("https://api.cylara.com") };
-            _authService = new AuthService(_httpClient);
-            _myAttachService = new MyAttachService(_authService, "https://api.cylara.com", _httpClientCylara);
-            _fileUtils = new FileUtils(_myAttachService, _authService, "https://api.cylara.com");
-
 
             // If argument parsing fails, no connection is attempted and Main simply returns.
             res.isOk = MyUtils.ReadCmdLineArgs(args);
 
-            _fileUtils.WriteScreenHeader(true);
+            _httpClient = new HttpClient { BaseAddress = new Uri(MyUtils.pconServerUrl) };
+            _httpClientCylara = new HttpClient { BaseAddress = new Uri(MyUtils.cylaraApiUrlBaseUrl) };
+            _authService = new AuthService(_httpClient);
+            _myAttachService = new MyAttachService(_authService, MyUtils.cylaraApiUrlBaseUrl, _httpClientCylara);
+            _fileUtils = new FileUtils(_myAttachService, _authService, MyUtils.cylaraApiUrlBaseUrl);
+
+            _fileUtils.WriteScreenHeader(true, "");
 
 
             if (res.isOk)
@@ -206,7 +207,8 @@ namespace PconSrv.Server
         private static ResultPack InitThisApp()
         {
             ResultPack res = new ResultPack();
-            ConsoleWindow.QuickEditMode(false);
+            if (OperatingSystem.IsWindows())
+                ConsoleWindow.QuickEditMode(false);
 
             // The exit handler sets Terminate and then holds exit for 3 s.
             AppDomain.CurrentDomain.ProcessExit += new EventHandler(ProcessExitHandler);
@@ -214,7 +216,7 @@ namespace PconSrv.Server
             try
             {
                 hubConnection = new HubConnectionBuilder()
-                    .WithUrl("https://relay-server.example/broadcasthub")
+                    .WithUrl(MyUtils.pconServerUrl + "/broadcasthub")
                     .Build();
                 ConfigureHubEvents();
                 res.isOk = true;
@@ -280,7 +282,7 @@ namespace PconSrv.Server
             if (!_authService._userModel.IsAuthenticated)
             {
                 
-                await _fileUtils.LogEvent("Attempting Authenticated LogIn to https://relay-server.example..", true);
+                await _fileUtils.LogEvent($"Attempting Authenticated LogIn to {MyUtils.pconServerUrl}..", true);
                 res =  await HandleLogin();
                 await _fileUtils.LogEvent(res.message ?? "", res.isOk);
             }

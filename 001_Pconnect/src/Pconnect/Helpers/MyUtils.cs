@@ -15,6 +15,8 @@ namespace Pconnect.Helpers
         public static string testOutFileName = "testmessage.txt";
         public static DateTime startDateTime;
         public static string linkFileFolder;
+        public static string pconServerUrl = Globals.pconServerUrl;
+        public static string cylaraApiUrlBaseUrl = Globals.cylaraApiUrlBaseUrl;
 
         public static string MakeDateTimeString()
         {
@@ -34,8 +36,8 @@ namespace Pconnect.Helpers
         public static bool ReadCmdLineArgs(string[] args)
         {
             bool isOk = true;
-            // Arguments are positional: seller team, email, password, folder; each missing one
-            // keeps its default.
+            // Arguments are positional: seller team, email, password, folder, relay server url,
+            // marketplace api url; each missing one keeps its default.
             if (args.Length > 0)
             {
                 sellerTeamUuid = args[0]; 
@@ -60,17 +62,31 @@ namespace Pconnect.Helpers
             if (args.Length > 3)
             {
                 linkFileFolder = args[3].Trim();
-                // A trailing backslash is added because callers build file paths by plain
+                // A trailing separator is added because callers build file paths by plain
                 // concatenation.
-                if (!linkFileFolder.EndsWith(@"\"))
-                    linkFileFolder += @"\";
+                if (!linkFileFolder.EndsWith(Path.DirectorySeparatorChar))
+                    linkFileFolder += Path.DirectorySeparatorChar;
                 configInfoList.Add("args[3] Link Folder:" + linkFileFolder);
             }
             else
             {
-                linkFileFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"..\LinkFiles\");
+                linkFileFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "LinkFiles") + Path.DirectorySeparatorChar;
                 configInfoList.Add("args[3] Link Folder:" + linkFileFolder + " (default)");
             }
+            if (args.Length > 4)
+            {
+                pconServerUrl = args[4].Trim();
+                configInfoList.Add("args[4] PconServerUrl:" + pconServerUrl);
+            }
+            else
+                configInfoList.Add("args[4] PconServerUrl:" + pconServerUrl + " (default)");
+            if (args.Length > 5)
+            {
+                cylaraApiUrlBaseUrl = args[5].Trim();
+                configInfoList.Add("args[5] MarketplaceApiUrl:" + cylaraApiUrlBaseUrl);
+            }
+            else
+                configInfoList.Add("args[5] MarketplaceApiUrl:" + cylaraApiUrlBaseUrl + " (default)");
 
             // File.Exists is false for a directory, so CreateDirectory always runs; it does
             // nothing when the folder already exists.

@@ -7,6 +7,7 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using PconSrv.Shared.Models;
 using PconSrv.Shared.Classes;
+using Pconnect.Helpers;
 
 namespace Pconnect.Services
 {
@@ -35,7 +36,7 @@ namespace Pconnect.Services
 
             // HttpClient allows BaseAddress to change only before its first request. After that it
             // throws InvalidOperationException.
-            _httpClient.BaseAddress = new Uri("https://relay-server.example");
+            _httpClient.BaseAddress = new Uri(MyUtils.pconServerUrl);
 
             _userModel = new UserModel();
 

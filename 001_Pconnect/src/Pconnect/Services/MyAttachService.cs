@@ -27,7 +27,7 @@ namespace Pconnect.Services
             _authService = authService;
             _cylaraApiUrlBaseUrl = cylaraApiUrlBaseUrl;
             _httpClient = httpClient;
-            httpClient.BaseAddress = new Uri("https://api.cylara.com");
+            httpClient.BaseAddress = new Uri(cylaraApiUrlBaseUrl);
             attachmentFileList = new List<AttachmentFile>();
         }
 
@@ -181,7 +181,7 @@ namespace Pconnect.Services
             // or fileName becomes '_'. Example: order 42, title "x", file "a.pdf" gives
             // IN-20240101-120000000-A-42-x-a.pdf.
             string inboundFilePathname = ToFileNamePart("IN-" + MyUtils.MakeDateTimeString() + "-A-" + orderId + "-" + title + "-" + fileName);
-            // linkFileFolder is expected to end with a backslash, which ReadCmdLineArgs
+            // linkFileFolder is expected to end with a separator, which ReadCmdLineArgs
             // guarantees.
             string fILEPATHNAME = MyUtils.linkFileFolder + inboundFilePathname;
 

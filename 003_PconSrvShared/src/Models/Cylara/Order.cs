@@ -73,4 +73,16 @@ namespace PconSrv.Shared.Models.Cylara
         /// </summary>
         public ShippingAddress ShippingAddress { get; set; }
     }
+
+    /// <summary>
+    /// Delivery address of an order, as given under "shippingAddress".
+    /// </summary>
+    public class ShippingAddress
+    {
+        public string? Name { get; set; }
+        public string? Street { get; set; }
+        public string? City { get; set; }
+        public string? PostalCode { get; set; }
+        public string? Country { get; set; }
+    }
 }

@@ -51,4 +51,11 @@ namespace PconSrv.Shared.Models.Cylara
         public string? error { get; set; }
         public List<DataItem> data { get; set; }
     }
+
+    /// <summary>
+    /// One entry of TeamInfo.addresses; no field of it is read here.
+    /// </summary>
+    public class AddressesItem
+    {
+    }
 }
