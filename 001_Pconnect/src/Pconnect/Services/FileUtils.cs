@@ -58,7 +58,7 @@ namespace Pconnect.Services
                     data = root.GetProperty("buyerUserRef");
                     buyerUserRef = data.GetString();
                     data = root.GetProperty("sellerUserRef");
-                    buyerUserRef = data.GetString();
+                    sellerUserRef = data.GetString();
                     msgText = root.GetProperty("messageText").GetString();
                     string sentDateTime = root.GetProperty("sentDateTime").GetString();
                 }
