@@ -13,16 +13,18 @@ public class EndToEndTests : IClassFixture<StubServer>
 
     public EndToEndTests(StubServer stub) => _stub = stub;
 
-    static string WaitForFile(string folder, string pattern)
+    // The program may still be writing a file when it shows up, so its content is read until it
+    // is whole.
+    static void WaitForFile(string folder, string pattern, string expected)
     {
-        for (int i = 0; i < 300; i++)
+        string content = null;
+        for (int i = 0; i < 300 && content != expected; i++)
         {
-            var found = Directory.GetFiles(folder, pattern);
-            if (found.Length == 1)
-                return File.ReadAllText(found[0]);
             Thread.Sleep(100);
+            var found = Directory.GetFiles(folder, pattern);
+            content = found.Length == 1 ? File.ReadAllText(found[0]) : null;
         }
-        throw new TimeoutException("no file " + pattern);
+        Assert.Equal(expected, content);
     }
 
     void WaitFor(Func<bool> condition, string what)
@@ -46,56 +48,71 @@ public class EndToEndTests : IClassFixture<StubServer>
             WorkingDirectory = AppContext.BaseDirectory,
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
+            RedirectStandardError = true,
         });
         var screen = new StringBuilder();
         var reader = Task.Run(() => screen.Append(program.StandardOutput.ReadToEnd()));
 
-        // P2, P4: the pending order is sent on connect, saved, acknowledged and its file fetched.
-        Assert.Equal(order, WaitForFile(folder, $"IN-*-O-{OrderUuid}.txt"));
-        Assert.Equal("STL-DATA-1", WaitForFile(folder, $"IN-*-A-{OrderUuid}-orders_o1_crown.stl"));
+        try
+        {
+            // P2, P4: the pending order is sent on connect, saved, acknowledged and its file fetched.
+            WaitForFile(folder, $"IN-*-O-{OrderUuid}.txt", order);
+            WaitForFile(folder, $"IN-*-A-{OrderUuid}-orders_o1_crown.stl", "STL-DATA-1");
 
-        // P3
-        string message = $$"""{"messageUuid":"m-0001","sentDateTime":"2026-12-14T10:00:00.000Z","messageType":1,"buyerTeamUuid":"b-team","buyerUserUuid":"b-user","sellerTeamUuid":"{{StubServer.Seller}}","buyerUserRef":"sam B","sellerUserRef":"lee","orderUuid":"{{OrderUuid}}","messageText":"mind the shade","tag":""}""";
-        await _stub.Http.PostAsync("buyer/message", new StringContent(message));
-        Assert.Equal(message, WaitForFile(folder, "IN-*-M.txt"));
+            // P3
+            string message = $$"""{"messageUuid":"m-0001","sentDateTime":"2026-12-14T10:00:00.000Z","messageType":1,"buyerTeamUuid":"b-team","buyerUserUuid":"b-user","sellerTeamUuid":"{{StubServer.Seller}}","buyerUserRef":"sam B","sellerUserRef":"lee","orderUuid":"{{OrderUuid}}","messageText":"mind the shade","tag":""}""";
+            await _stub.Http.PostAsync("buyer/message", new StringContent(message));
+            WaitForFile(folder, "IN-*-M.txt", message);
 
-        // P5
-        await _stub.Http.PostAsync($"buyer/attachment/{StubServer.Seller}/{OrderUuid}/notes/rx.pdf", new StringContent("PDF-DATA"));
-        Assert.Equal("PDF-DATA", WaitForFile(folder, $"IN-*-A-{OrderUuid}-notes-rx.pdf"));
+            // P5
+            await _stub.Http.PostAsync($"buyer/attachment/{StubServer.Seller}/{OrderUuid}/notes/rx.pdf", new StringContent("PDF-DATA"));
+            WaitForFile(folder, $"IN-*-A-{OrderUuid}-notes-rx.pdf", "PDF-DATA");
 
-        // P6: one OUT file a pass, each removed once sent.
-        File.WriteAllText(Path.Combine(folder, "OUT-20261214-100000000-M.txt"), $$"""{"messageUuid":"s-1","buyerTeamUuid":"b-team","sellerTeamUuid":"{{StubServer.Seller}}","messageText":"will do"}""");
-        File.WriteAllText(Path.Combine(folder, $"OUT-20261214-100000001-O-{OrderUuid}.txt"), $$"""{"orderUuid":"{{OrderUuid}}","buyerTeamUuid":"b-team","sellerTeamUuid":"{{StubServer.Seller}}","orderProcessingStatus":3}""");
-        File.WriteAllText(Path.Combine(folder, $"OUT-20261214-100000002-A-{OrderUuid}-scan.stl"), "SCAN");
-        WaitFor(() => Directory.GetFiles(folder, "OUT*").Length == 0, "OUT files not sent");
+            // P6: one OUT file a pass, each removed once sent. Each is moved in whole, as the program may
+            // read the folder at any moment.
+            void Drop(string name, string text)
+            {
+                File.WriteAllText(Path.Combine(folder, "tmp"), text);
+                File.Move(Path.Combine(folder, "tmp"), Path.Combine(folder, name));
+            }
+            Drop("OUT-20261214-100000000-M.txt", $$"""{"messageUuid":"s-1","buyerTeamUuid":"b-team","sellerTeamUuid":"{{StubServer.Seller}}","messageText":"will do"}""");
+            Drop($"OUT-20261214-100000001-O-{OrderUuid}.txt", $$"""{"orderUuid":"{{OrderUuid}}","buyerTeamUuid":"b-team","sellerTeamUuid":"{{StubServer.Seller}}","orderProcessingStatus":3}""");
+            Drop($"OUT-20261214-100000002-A-{OrderUuid}-scan.stl", "SCAN");
+            WaitFor(() => Directory.GetFiles(folder, "OUT*").Length == 0, "OUT files not sent");
 
-        // P7
-        await _stub.Http.PostAsync($"buyer/ack/{StubServer.Seller}/OUT-20261214-100000000-M.txt", null);
-        WaitFor(() => _stub.Log().Contains($"AcknowledgeMessageReceived {StubServer.Seller} OUT-20261214-100000000-M.txt"), "buyer ack not answered");
+            // P7
+            await _stub.Http.PostAsync($"buyer/ack/{StubServer.Seller}/OUT-20261214-100000000-M.txt", null);
+            WaitFor(() => _stub.Log().Contains($"AcknowledgeMessageReceived {StubServer.Seller} OUT-20261214-100000000-M.txt"), "buyer ack not answered");
 
-        // P9
-        program.StandardInput.Write("\u001b");
-        program.StandardInput.Flush();
-        Assert.True(program.WaitForExit(60000), "program did not quit on ESC");
-        await reader;
+            // P9
+            program.StandardInput.Write("\u001b");
+            program.StandardInput.Flush();
+            Assert.True(program.WaitForExit(60000), "program did not quit on ESC");
+            await reader;
 
-        string log = _stub.Log();
-        Assert.Contains($"login ok {StubServer.Email} team {StubServer.Seller}", log);
-        Assert.Contains($"marketplace token copy for {StubServer.Email}", log);
-        Assert.Contains($"RequestAnyPending {StubServer.Seller}", log);
-        Assert.Contains($"AcknowledgeOrderReceived {StubServer.Seller} {OrderUuid}", log);
-        Assert.Contains("file served orders/o1/crown.stl 10 bytes", log);
-        Assert.Contains($"AcknowledgeMessageReceived {StubServer.Seller} m-0001", log);
-        Assert.Contains("file served public/notes/rx.pdf 8 bytes", log);
-        Assert.Contains($"MessageFmSeller {StubServer.Seller} OUT-20261214-100000000-M.txt {{\"messageUuid\":\"s-1\"", log);
-        Assert.Contains($"OrderUpdateFmSeller {StubServer.Seller} OUT-20261214-100000001-O-{OrderUuid}.txt", log);
-        Assert.Contains($"file stored order/{OrderUuid}/scan.stl 4 bytes", log);
-        Assert.EndsWith($"logout {StubServer.Email}\n", log);
+            string log = _stub.Log();
+            Assert.Contains($"login ok {StubServer.Email} team {StubServer.Seller}", log);
+            Assert.Contains($"marketplace token copy for {StubServer.Email}", log);
+            Assert.Contains($"RequestAnyPending {StubServer.Seller}", log);
+            Assert.Contains($"AcknowledgeOrderReceived {StubServer.Seller} {OrderUuid}", log);
+            Assert.Contains("file served orders/o1/crown.stl 10 bytes", log);
+            Assert.Contains($"AcknowledgeMessageReceived {StubServer.Seller} m-0001", log);
+            Assert.Contains("file served public/notes/rx.pdf 8 bytes", log);
+            Assert.Contains($"MessageFmSeller {StubServer.Seller} OUT-20261214-100000000-M.txt {{\"messageUuid\":\"s-1\"", log);
+            Assert.Contains($"OrderUpdateFmSeller {StubServer.Seller} OUT-20261214-100000001-O-{OrderUuid}.txt", log);
+            Assert.Contains($"file stored order/{OrderUuid}/scan.stl 4 bytes", log);
+            Assert.EndsWith($"logout {StubServer.Email}\n", log);
 
-        string text = screen.ToString();
-        Assert.Contains("PRESS ESC TO QUIT", text);
-        Assert.Contains("New Message from Buyer Ref:sam B mind the shade", text);
-        Assert.Contains("Closing TConnect in 1 seconds..", text);
+            string text = screen.ToString();
+            Assert.Contains("PRESS ESC TO QUIT", text);
+            Assert.Contains("New Message from Buyer Ref:sam B mind the shade", text);
+            Assert.Contains("Closing TConnect in 1 seconds..", text);
+        }
+        finally
+        {
+            if (!program.HasExited)
+                program.Kill(true);
+        }
         Directory.Delete(folder, true);
     }
 }

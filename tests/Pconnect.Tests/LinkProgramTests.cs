@@ -1,6 +1,5 @@
 using Pconnect;
 using Pconnect.Helpers;
-using Pconnect.Services;
 
 // The program keeps its state in statics (Globals, MyUtils), so tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -9,12 +8,6 @@ namespace Pconnect.Tests;
 
 public class LinkProgramTests
 {
-    static FileUtils NewFileUtils()
-    {
-        var auth = new AuthService(new HttpClient());
-        return new FileUtils(new MyAttachService(auth, MyUtils.cylaraApiUrlBaseUrl, new HttpClient()), auth, MyUtils.cylaraApiUrlBaseUrl);
-    }
-
     [Fact]
     public void ReadCmdLineArgs_TakesAllSixArgumentsAndCreatesTheFolder()
     {
@@ -66,7 +59,7 @@ public class LinkProgramTests
     [InlineData(360, 0, 600)]
     public async Task GetResponseIntervalSeconds_FollowsErrorAndInactivityRules(int badCount, int inactiveSeconds, int expected)
     {
-        var fileUtils = NewFileUtils();
+        var fileUtils = LinkRulesTests.NewFileUtils(out _);
         Globals.gBadCount = badCount;
 
         Assert.Equal(expected, await fileUtils.GetResponseIntervalSeconds(6, inactiveSeconds, false));
@@ -79,7 +72,7 @@ public class LinkProgramTests
         string folder = Directory.CreateTempSubdirectory("pcon-links-").FullName;
         MyUtils.linkFileFolder = folder + Path.DirectorySeparatorChar;
         File.WriteAllText(Path.Combine(folder, "OUT-20260101-120000000-X.txt"), "lab text");
-        var fileUtils = NewFileUtils();
+        var fileUtils = LinkRulesTests.NewFileUtils(out _);
 
         var res = await fileUtils.ProcessNextLinkFile(folder, null);
 

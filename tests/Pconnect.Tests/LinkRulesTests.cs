@@ -32,7 +32,7 @@ public class LinkRulesTests : IClassFixture<StubServer>, IDisposable
         Directory.Delete(_folder, true);
     }
 
-    static FileUtils NewFileUtils(out MyAttachService attachService)
+    internal static FileUtils NewFileUtils(out MyAttachService attachService)
     {
         var auth = new AuthService(new HttpClient());
         attachService = new MyAttachService(auth, MyUtils.cylaraApiUrlBaseUrl, new HttpClient());
