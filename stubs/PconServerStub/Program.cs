@@ -42,8 +42,13 @@ app.MapPost("/api/Logout", (LoginModel login) =>
 
 app.MapGet("/api/admin/GetCylaraAuthTokenCopy", (HttpRequest request, string username) =>
 {
-    if (!state.RelayTokens.ContainsKey(StubState.Bearer(request)))
+    if (!state.RelayTokens.TryGetValue(StubState.Bearer(request), out string email))
         return Results.Unauthorized();
+    if (!string.Equals(email, username, StringComparison.OrdinalIgnoreCase))
+    {
+        state.Log($"marketplace token refused for {username}");
+        return Results.NotFound();
+    }
     string token = Guid.NewGuid().ToString("N");
     state.MarketTokens[token] = username;
     state.Log($"marketplace token copy for {username}");

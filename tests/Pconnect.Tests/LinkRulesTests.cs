@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.SignalR.Client;
 using Pconnect.Helpers;
 using Pconnect.Services;
 using PconSrv.Shared.Classes;
@@ -82,18 +83,59 @@ public class LinkRulesTests : IClassFixture<StubServer>, IDisposable
     }
 
     [Fact]
-    public async Task ProcessNextLinkFile_RefusesAndKeepsAnOutFileOfAnotherSellerTeam()
+    public async Task ProcessNextLinkFile_RenamesRefusedOutFilesInvalidAndSendsTheNext()
     {
         var fileUtils = NewFileUtils(out _);
-        string name = "OUT-20261214-100000000-M.txt";
-        File.WriteAllText(Path.Combine(_folder, name), """{"messageUuid":"s-1","buyerTeamUuid":"b","sellerTeamUuid":"OTHER-TEAM"}""");
+        var hub = new HubConnectionBuilder().WithUrl(_stub.Url + "/broadcasthub").Build();
+        await hub.StartAsync();
+        File.WriteAllText(Path.Combine(_folder, "OUT-20261214-100000000-M.txt"), """{"messageUuid":"s-1","buyerTeamUuid":"b","sellerTeamUuid":"OTHER-TEAM"}""");
+        File.WriteAllText(Path.Combine(_folder, "OUT-20261214-100000001-O-o-1.txt"), """{"buyerTeamUuid":"b","sellerTeamUuid":"TEAM-E2E"}""");
+        File.WriteAllText(Path.Combine(_folder, "OUT-20261214-100000002-M.txt"), """{"messageUuid":"s-2","buyerTeamUuid":"b","sellerTeamUuid":"TEAM-E2E"}""");
 
-        var res = await fileUtils.ProcessNextLinkFile(_folder, null);
+        var refused = await fileUtils.ProcessNextLinkFile(_folder, hub);
+        var missingKey = await fileUtils.ProcessNextLinkFile(_folder, hub);
+        var sent = await fileUtils.ProcessNextLinkFile(_folder, hub);
+        await hub.DisposeAsync();
+
+        Assert.False(refused.isOk);
+        Assert.StartsWith("LinkFile Mismatch. SellerTeamID in file OTHER-TEAM.", refused.message);
+        Assert.False(missingKey.isOk);
+        Assert.True(sent.isOk, sent.message);
+        Assert.Equal(new[] { "INVALID-OUT-20261214-100000000-M.txt", "INVALID-OUT-20261214-100000001-O-o-1.txt" },
+            Directory.GetFiles(_folder).Select(Path.GetFileName).Order());
+        Assert.Equal(2, Pconnect.Globals.gBadCount);
+        Assert.DoesNotContain("MessageFmSeller TEAM-E2E OUT-20261214-100000000-M.txt", _stub.Log());
+        Assert.Contains("MessageFmSeller TEAM-E2E OUT-20261214-100000002-M.txt", _stub.Log());
+    }
+
+    [Fact]
+    public async Task GetAttachment_WithAnErrorStatusFailsAndWritesNoFile()
+    {
+        NewFileUtils(out var attachService);
+
+        var res = await attachService.GetAttachmentFromCylara("o-1", "missing.pdf", "notes");
 
         Assert.False(res.isOk);
-        Assert.StartsWith("LinkFile Mismatch. SellerTeamID in file OTHER-TEAM.", res.message);
-        Assert.True(File.Exists(Path.Combine(_folder, name)));
-        Assert.Equal(1, Pconnect.Globals.gBadCount);
-        Assert.DoesNotContain("MessageFmSeller", _stub.Log());
+        Assert.StartsWith("Error in Pconnect.MyDownloadData. Detail: 401", res.message);
+        Assert.Empty(Directory.GetFiles(_folder));
+    }
+
+    [Fact]
+    public async Task UploadAttachment_LeavesTheSharedClientUsable()
+    {
+        NewFileUtils(out var attachService);
+
+        await attachService.UploadAttachmentAsync(new MemoryStream(new byte[] { 1 }), "scan.stl");
+        var res = await attachService.LoginToBeRepurposed(new LoginModel { email = StubServer.Email, password = StubServer.Password, sellerTeamUuid = StubServer.Seller });
+
+        Assert.True(res.isOk, res.message);
+    }
+
+    [Fact]
+    public void BuildAuthenticationState_ReadsTheClaimsOfAUrlSafePayload()
+    {
+        var state = new CustomAuthStateProvider(new HttpClient()).BuildAuthenticationState("eyJhbGciOiJIUzI1NiJ9.eyJuYW1lIjoiTGVlID4-IFNhbSJ9.c2ln");
+
+        Assert.Equal("Lee >> Sam", state.User.FindFirst("name")?.Value);
     }
 }

@@ -10,7 +10,7 @@ namespace Pconnect.Tests;
 public sealed class StubServer : IDisposable
 {
     public const string Seller = "TEAM-E2E";
-    public const string Email = "lab@example.test";
+    public const string Email = "lab+e2e@example.test";
     public const string Password = "secret-pw";
 
     private readonly Process _process;

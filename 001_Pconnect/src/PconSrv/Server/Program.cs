@@ -428,16 +428,15 @@ namespace PconSrv.Server
                 }
             });
 
-            // Unlike the other handlers, an event for another team counts as an error here.
+            // As in the other handlers, an event for another team is ignored.
             hubConnection.On<string, string>("BuyerAcknowledgedMessage", async (_sellerTeamUuid, _messageFileName) =>
             {
                 if (_sellerTeamUuid == MyUtils.sellerTeamUuid)
                 {
                     await AcknowledgeMessageReceived(_messageFileName);
-                    await _fileUtils.LogEvent(res.message, res.isOk);
+                    await _fileUtils.LogEvent($"Transaction to buyer acknowledged. {_messageFileName}", true);
                     Globals.gGoodCount++;
                 }
-                else Globals.gBadCount++;
             });
         }
 

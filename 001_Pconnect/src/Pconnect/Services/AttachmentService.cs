@@ -80,24 +80,31 @@ namespace Pconnect.Services
             string apiurl = _httpClient.BaseAddress + @"api/admin/GetCylaraAuthTokenCopy";
             var res = new ResultPack();
             string content = "";
+            string errorMessage = "";
 
             try
             {
-                // UserName is appended without URL encoding, so it must not contain characters
-                // such as '+' or '&'.
-                apiurl = apiurl + "?username=" + userModel.UserName;
+                // UserName is URL encoded, so characters such as '+' or '&' reach the server as
+                // they are.
+                apiurl = apiurl + "?username=" + Uri.EscapeDataString(userModel.UserName);
                 var result = await _httpClient.GetAsync(apiurl);
 
                 content = await result.Content.ReadAsStringAsync();
 
                 res.message = $"SuccessStatusCode: {result.IsSuccessStatusCode} {Environment.NewLine}   Content: " + content;
+                if (!result.IsSuccessStatusCode)
+                {
+                    errorMessage = res.message;
+                    res = null;
+                }
             }
 
             catch (Exception ex)
             {
                 System.Console.WriteLine("exception in  GetCylaraAuthTokenCopy. " + ex.Message);
-                // A null res marks the exception path. Without an exception the result is ok
-                // whatever the status code, and message becomes the raw body.
+                errorMessage = ex.Message;
+                // A null res marks the failure path: an exception or an error status. On a
+                // success status the message becomes the raw body.
                 res = null; // Flags the error;
             }
 
@@ -110,7 +117,7 @@ namespace Pconnect.Services
             {
                 res = new ResultPack();
                 res.isOk = false;
-                res.message = "ED AuthService.GetHello: " + res.message;
+                res.message = "ED AuthService.GetHello: " + errorMessage;
             }
 
             return res;

@@ -100,13 +100,15 @@ namespace Pconnect.Services
             // On successfull login, also get Cylara Token
             if (res.isOk)
             {
-                // res is replaced, so the returned message comes from the token call, not the
-                // login.
+                // On a failed token call its message is returned; on success the login message is
+                // kept.
+                string loginMessage = res.message;
                 res = await GetCylaraAuthToken(_userModel);  
                 if (!res.isOk)
                 {
                     await Logout(loginModel);
                 }
+                else res.message = loginMessage;
             }
 
             return res;
@@ -184,7 +186,7 @@ namespace Pconnect.Services
 
             try
             {
-                apiurl = apiurl + "?username=" + userModel.UserName;
+                apiurl = apiurl + "?username=" + Uri.EscapeDataString(userModel.UserName);
                 var result = await _httpClient.GetAsync(apiurl);
 
                 if (result.IsSuccessStatusCode)

@@ -122,8 +122,10 @@ namespace Pconnect.Services
 
         private byte[] ParseBase64WithoutPadding(string base64)
         {
-            // Length % 4 of 2 needs "==" and 3 needs "=", so "eyJ" becomes "eyJ=". A remainder of
-            // 1 is left as is and makes FromBase64String throw.
+            // A JWT segment is URL-safe base64: '-' and '_' stand for '+' and '/'. Length % 4 of 2
+            // needs "==" and 3 needs "=", so "eyJ" becomes "eyJ=". A remainder of 1 is left as is
+            // and makes FromBase64String throw.
+            base64 = base64.Replace('-', '+').Replace('_', '/');
             switch (base64.Length % 4)
             {
                 case 2:

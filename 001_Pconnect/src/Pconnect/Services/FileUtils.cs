@@ -23,6 +23,7 @@ namespace Pconnect.Services
         private MyAttachService _myAttachService;
         string _cylaraApiUrlBaseUrl;
         AuthService _authService;
+        int _lastClearCount;
         public FileUtils(MyAttachService myAttachService, AuthService authService, string cylaraApiUrlBaseUrl)
         {
             _cylaraApiUrlBaseUrl = cylaraApiUrlBaseUrl;
@@ -170,10 +171,11 @@ namespace Pconnect.Services
             int count = Globals.gGoodCount +Globals.gBadCount;
             // Every 15 transactions the screen is cleared and the header redrawn, which keeps the
             // console to one page. For example, a combined count of 30 triggers a redraw, but 0
-            // does not.
+            // does not, and later lines at the same count do not clear it again.
             if (count > 0)
-                if (count % 15 == 0)
+                if (count % 15 == 0 && count != _lastClearCount)
                 {
+                    _lastClearCount = count;
                     Console.Clear();
                     WriteScreenHeader(false, "");
                 }
@@ -301,7 +303,7 @@ namespace Pconnect.Services
                     // The file is deleted right after it is read, and its text is discarded.
                     File.Delete(fullPathName);
                     result = $"Read Message {fullPathName}";
-                    await LogEvent(result, isok);
+                    await LogEvent(result, true);
                 }
                 // A missing file still counts as success.
                 isok = true;
@@ -377,8 +379,9 @@ namespace Pconnect.Services
                         res = await SendOrderUpdateToBuyer(hubConnection, jsonText, file.Name);
                     }
 
-                    // A sent file is deleted so it is not sent again. A failed file stays in place
-                    // and is retried on the next pass.
+                    // A sent file is deleted so it is not sent again. A file that could not be sent
+                    // stays in place and is retried on the next pass; one refused for its content
+                    // was renamed INVALID-* by the send method.
                     if (res.isOk)
                     {
                         var temp = await DeleteLinkFile(file.Name);
@@ -429,7 +432,7 @@ namespace Pconnect.Services
             res.isOk = false;
             try
             {
-                var jsonDoc = JsonDocument.Parse(messageJson);
+                using var jsonDoc = JsonDocument.Parse(messageJson);
                 JsonElement root = jsonDoc.RootElement;
 
                 JsonElement data = root.GetProperty("messageUuid");
@@ -439,12 +442,13 @@ namespace Pconnect.Services
                 data = root.GetProperty("sellerTeamUuid");
                 string sellerTeamUuid = data.GetString();
 
-                // A file for another seller team is refused and stays in the folder, so it fails
-                // again on every pass.
+                // A file for another seller team is refused and renamed INVALID-*, so it does not
+                // block the files behind it.
                 if (MyUtils.sellerTeamUuid != sellerTeamUuid)
                 {
                     res.message = $"LinkFile Mismatch. SellerTeamID in file {sellerTeamUuid}. Does not match  this Pconnect parameter {MyUtils.sellerTeamUuid}   ";
                     res.isOk = false;
+                    res.message += " " + (await RenameLinkFile(fileName, "INVALID-" + fileName)).message;
                 }
                 else
                 {
@@ -466,8 +470,7 @@ namespace Pconnect.Services
                     }
                 }
 
-                // Dispose is skipped if SendAsync throws something not caught above, or if parsing
-                // fails after the document is created.
+                // The using declaration also disposes the document when a key is missing.
                 jsonDoc.Dispose();
             }
             catch (Exception ex)
@@ -475,6 +478,10 @@ namespace Pconnect.Services
 
                 res.isOk = false;
                 res.message = $"Error in SendMessageToBuyer. {ex}";
+                // Text that does not parse may still be being written and is retried; a missing
+                // key or value would fail on every pass, so that file is renamed INVALID-*.
+                if (ex is not JsonException)
+                    res.message += " " + (await RenameLinkFile(fileName, "INVALID-" + fileName)).message;
             }
             return res;
 
@@ -486,7 +493,7 @@ namespace Pconnect.Services
             res.isOk = false;
             try
             {
-                var jsonDoc = JsonDocument.Parse(orderJson);
+                using var jsonDoc = JsonDocument.Parse(orderJson);
                 JsonElement root = jsonDoc.RootElement;
 
                 JsonElement data = root.GetProperty("orderUuid");
@@ -500,6 +507,7 @@ namespace Pconnect.Services
                 {
                     res.message = $"LinkFile Mismatch. SellerTeamID in file {sellerTeamUuid}. Does not match  this Pconnect parameter {MyUtils.sellerTeamUuid}   ";
                     res.isOk = false;
+                    res.message += " " + (await RenameLinkFile(fileName, "INVALID-" + fileName)).message;
                 }
                 else
                 {
@@ -527,6 +535,8 @@ namespace Pconnect.Services
 
                 res.isOk = false;
                 res.message = $"Error in SendOrderUpdateToBuyer. {ex}";
+                if (ex is not JsonException)
+                    res.message += " " + (await RenameLinkFile(fileName, "INVALID-" + fileName)).message;
             }
             return res;
 

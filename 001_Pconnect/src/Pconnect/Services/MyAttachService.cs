@@ -226,7 +226,11 @@ namespace Pconnect.Services
                 {
                     try
                     {
-                        var dataBytes = client.DownloadData(request);
+                        var response = client.Execute(request);
+                        // An error status is a failed download, and its body is not saved.
+                        if (!response.IsSuccessful)
+                            throw new Exception($"{(int)response.StatusCode} {response.StatusDescription} {response.ErrorMessage}");
+                        var dataBytes = response.RawBytes;
                         // An existing file with the same name is overwritten; the millisecond
                         // timestamp in the name makes a clash unlikely.
                         File.WriteAllBytes(filePathName, dataBytes);
@@ -252,19 +256,15 @@ namespace Pconnect.Services
                 FileName = fileName
             };
             streamContent.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
-            // Disposing the shared client here makes every later call through _httpClient on this
-            // instance fail.
-            using (_httpClient)
+            // The shared client is not disposed here, as later calls on this instance use it.
+            //we create the multipart form content here
+            using (var formData = new MultipartFormDataContent())
             {
-                //we create the multipart form content here
-                using (var formData = new MultipartFormDataContent())
-                {
-                    //eventually we add the file itself
-                    formData.Add(streamContent);
-                    //finally we call the API endpoint with an http POST method to upload the file
-                    var results = await _httpClient.PostAsync(_cylaraApiUrlBaseUrl + "/files/get bla bla", formData);
-                     return results.IsSuccessStatusCode;
-                }
+                //eventually we add the file itself
+                formData.Add(streamContent);
+                //finally we call the API endpoint with an http POST method to upload the file
+                var results = await _httpClient.PostAsync(_cylaraApiUrlBaseUrl + "/files/get bla bla", formData);
+                 return results.IsSuccessStatusCode;
             }
         }
 
@@ -312,10 +312,16 @@ namespace Pconnect.Services
             string errorMessage = "";
             try
             {
-                url += "?username=" + userModel.UserName; 
+                url += "?username=" + Uri.EscapeDataString(userModel.UserName); 
                 var result = await _httpClient.GetAsync(url);
                 content = await result.Content.ReadAsStringAsync();
                 res.message = string.Format("SuccessStatusCode: {0} {1}   Content: {2}", result.IsSuccessStatusCode, System.Environment.NewLine, content);
+                // An error status takes the failure path below, with the status and body as detail.
+                if (!result.IsSuccessStatusCode)
+                {
+                    errorMessage = res.message;
+                    res = null;
+                }
             }
             catch (Exception e)
             {
@@ -328,8 +334,7 @@ namespace Pconnect.Services
             if (res != null)
             {
                 res.isOk = true;
-                // On a completed call isOk is true even for a non-success status; the message set
-                // above is replaced by the raw body.
+                // On a success status the message set above is replaced by the raw body.
                 res.message = content;
             }
             else
