@@ -43,4 +43,11 @@ public class PconSrvSharedTests
         var team = Assert.Single(root.data);
         Assert.Equal(("true", "t-1", "Sample Lab", 1, 3), (root.ok, team._id, team.teamInfo.teamName, team.teamInfo.addresses.Count, team.__v));
     }
+
+    [Fact]
+    public void HubSignals_CarryTheirValues()
+    {
+        Assert.Equal("""{"sellerTeamUuid":"TEAM","purchaseOrderUuid":"o-1"}""", JsonSerializer.Serialize(new NewPurchaseOrderSignal("TEAM", "o-1")));
+        Assert.Equal("""{"sellerTeamUuid":"TEAM","messageJSON":"hi"}""", JsonSerializer.Serialize(new NewMessageSignal("TEAM", "hi")));
+    }
 }

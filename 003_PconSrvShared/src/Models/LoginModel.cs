@@ -13,10 +13,10 @@ namespace PconSrv.Shared.Models
             sellerTeamUuid = "";
         }
         /// <summary>
-        /// The dot before the domain suffix is unescaped, so it matches any character.
+        /// The domain needs a dot before its suffix.
         /// </summary>
         [Required(ErrorMessage = "Email Address is required")]
-        [RegularExpression(@"^[a-zA-Z0-9_.-]+@[a-zA-Z0-9-]+.[a-zA-Z0-9-.]+$",
+        [RegularExpression(@"^[a-zA-Z0-9_.-]+@[a-zA-Z0-9-]+\.[a-zA-Z0-9-.]+$",
             ErrorMessage = "Invalid email address")]
         public string email { get; set; }
 

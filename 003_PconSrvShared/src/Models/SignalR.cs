@@ -7,8 +7,7 @@ namespace PconSrv.Shared.Models
     {
     }
     /// <summary>
-    /// Both fields are private with no accessors, so a serializer that only reads public members
-    /// will send an empty object.
+    /// Both values are public properties, so a serializer sends them to the clients.
     /// </summary>
     public class NewPurchaseOrderSignal
     {
@@ -18,8 +17,8 @@ namespace PconSrv.Shared.Models
             purchaseOrderUuid = _purchaseOrderUuid;
         }
 
-        string sellerTeamUuid;
-        string purchaseOrderUuid;
+        public string sellerTeamUuid { get; set; }
+        public string purchaseOrderUuid { get; set; }
     }
 
     public class NewMessageSignal
@@ -30,7 +29,7 @@ namespace PconSrv.Shared.Models
             messageJSON = _messageJSON;
         }
 
-        string sellerTeamUuid;
-        string messageJSON;
+        public string sellerTeamUuid { get; set; }
+        public string messageJSON { get; set; }
     }
 }

@@ -11,12 +11,11 @@ namespace PconSrv.Shared.Models
         }
 
         /// <summary>
-        /// The messageUuid argument is ignored and a new GUID is made instead; messageType is also
-        /// unused.
+        /// Keeps the given messageUuid; messageType is unused.
         /// </summary>
         public TcMessage(string messageUuid, int messageType, string messageJSON)
         {
-            MessageUuid = Guid.NewGuid().ToString();
+            MessageUuid = messageUuid;
             MessageJSON = messageJSON;
             SentDateTime = DateTime.UtcNow;
             IsExported = false;
