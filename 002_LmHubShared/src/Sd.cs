@@ -108,7 +108,7 @@ namespace LmHub.Shared
             if (value == null) return "";
             string res = value;
             int len = res.Length;
-            return res.Substring(0, 4) + "..." + res.Substring(len - 4, 4);
+            return res.Substring(0, Math.Min(4, len)) + "..." + res.Substring(Math.Max(0, len - 4));
         }
         #endregion
 

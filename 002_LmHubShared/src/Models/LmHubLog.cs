@@ -56,7 +56,6 @@ namespace LmHub.Shared.Models
         {
             id = log.id;
             logDateTime = log.logDateTime;
-            logDateTime = DateTime.UtcNow; // ~ which the user can more easily see
             logDateTimeDisplay = log.logDateTime.ToShortDateString() + " " + log.logDateTime.ToShortTimeString();
             logType = log.logType;
             isOk = log.isOk;
