@@ -90,22 +90,25 @@ public class LinkRulesTests : IClassFixture<StubServer>, IDisposable
         await hub.StartAsync();
         File.WriteAllText(Path.Combine(_folder, "OUT-20261214-100000000-M.txt"), """{"messageUuid":"s-1","buyerTeamUuid":"b","sellerTeamUuid":"OTHER-TEAM"}""");
         File.WriteAllText(Path.Combine(_folder, "OUT-20261214-100000001-O-o-1.txt"), """{"buyerTeamUuid":"b","sellerTeamUuid":"TEAM-E2E"}""");
-        File.WriteAllText(Path.Combine(_folder, "OUT-20261214-100000002-M.txt"), """{"messageUuid":"s-2","buyerTeamUuid":"b","sellerTeamUuid":"TEAM-E2E"}""");
+        File.WriteAllText(Path.Combine(_folder, "OUT-20261214-100000002-A-x1-scan.stl"), "SCAN");
+        File.WriteAllText(Path.Combine(_folder, "OUT-20261214-100000003-M.txt"), """{"messageUuid":"s-2","buyerTeamUuid":"b","sellerTeamUuid":"TEAM-E2E"}""");
 
         var refused = await fileUtils.ProcessNextLinkFile(_folder, hub);
         var missingKey = await fileUtils.ProcessNextLinkFile(_folder, hub);
+        var shortName = await fileUtils.ProcessNextLinkFile(_folder, hub);
         var sent = await fileUtils.ProcessNextLinkFile(_folder, hub);
         await hub.DisposeAsync();
 
         Assert.False(refused.isOk);
         Assert.StartsWith("LinkFile Mismatch. SellerTeamID in file OTHER-TEAM.", refused.message);
         Assert.False(missingKey.isOk);
+        Assert.StartsWith("File in linkfiles folder renamed", shortName.message);
         Assert.True(sent.isOk, sent.message);
-        Assert.Equal(new[] { "INVALID-OUT-20261214-100000000-M.txt", "INVALID-OUT-20261214-100000001-O-o-1.txt" },
+        Assert.Equal(new[] { "INVALID-OUT-20261214-100000000-M.txt", "INVALID-OUT-20261214-100000001-O-o-1.txt", "INVALID-OUT-20261214-100000002-A-x1-scan.stl" },
             Directory.GetFiles(_folder).Select(Path.GetFileName).Order());
-        Assert.Equal(2, Pconnect.Globals.gBadCount);
+        Assert.Equal(4, Pconnect.Globals.gBadCount);
         Assert.DoesNotContain("MessageFmSeller TEAM-E2E OUT-20261214-100000000-M.txt", _stub.Log());
-        Assert.Contains("MessageFmSeller TEAM-E2E OUT-20261214-100000002-M.txt", _stub.Log());
+        Assert.Contains("MessageFmSeller TEAM-E2E OUT-20261214-100000003-M.txt", _stub.Log());
     }
 
     [Fact]

@@ -348,13 +348,13 @@ namespace Pconnect.Services
 
                     int p = file.Name.ToUpper().IndexOf("-A-");
 
-                    if (p > -1)
+                    // After "-A-" the name must hold a 36-character uuid, one separator character,
+                    // and then the attachment name. A shorter name is no attachment, so with no
+                    // other marker it is renamed INVALID-* below.
+                    if (p > -1 && file.Name.Length > p + 3 + 37)
                     {
                         isTransaction = true;
                         string substr = file.Name.Substring(p+3);
-                        // After "-A-" the name must hold a 36-character uuid, one separator
-                        // character, and then the attachment name. A shorter name throws, and the
-                        // catch counts it as bad.
                         var Uuid = substr.Substring(0, 36);
                         var attFileName = substr.Substring(37);
 
