@@ -469,9 +469,6 @@ namespace Pconnect.Services
                         res.message = $"Unable to connect to the Tcon Server right now. {ex.Message}";
                     }
                 }
-
-                // The using declaration also disposes the document when a key is missing.
-                jsonDoc.Dispose();
             }
             catch (Exception ex)
             {
@@ -527,8 +524,6 @@ namespace Pconnect.Services
                         res.message = $"Unable to connect to the Tcon Server right now. {ex.Message}";
                     }
                 }
-
-                jsonDoc.Dispose();
             }
             catch (Exception ex)
             {
