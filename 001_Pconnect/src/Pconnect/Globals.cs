@@ -4,7 +4,7 @@ namespace Pconnect
     {
         public static int gGoodCount;               // successful confirmations and other types of messages
         public static int gBadCount;                // total number of bad returns = failures on API calls etc
-        public static int gPageCount;               // pages of information from cylara server
+        public static int gPageCount;               // screen pages redrawn since the header was last reset
         public static int gInactiveSeconds;         // how many seconds have we been inactive on the server
 
         public const string PCONNECT_VERSIONTEXT = "PConnect V0.020";
@@ -15,7 +15,7 @@ namespace Pconnect
         public const string sellerTeamUuid_default = "YOUR_SELLER_TEAM_UUID";
 
         /// <summary>
-        /// Number of transactions requested per page from the marketplace.
+        /// Number of transactions shown on one screen page before LogEvent redraws the header.
         /// </summary>
         public const int TRANSACTIONSPERPAGE = 15;
 

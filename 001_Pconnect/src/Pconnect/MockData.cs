@@ -1,5 +1,6 @@
 using System;
 using System.Text.Json;
+using PconSrv.Shared;
 using PconSrv.Shared.Models;
 using PconSrv.Shared.Models.Cylara;
 
@@ -36,7 +37,7 @@ namespace Pconnect
                 JsonElement root = doc.RootElement;
 
                 CylaraMessage proMsg = JsonSerializer.Deserialize<CylaraMessage>(json2);
-                TcMessage md = new TcMessage(SellerTeamUuid, 1, json2);
+                TcMessage md = new TcMessage(SellerTeamUuid, SD.MESSAGETYPE_FMBUYER, json2);
                 md.MessageUuid = proMsg.MessageUuid;
                 md.SentDateTime = proMsg.SentDateTime;
                 md.BuyerTeamUuid = proMsg.BuyerTeamUuid;

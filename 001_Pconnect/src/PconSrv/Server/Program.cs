@@ -66,7 +66,7 @@ namespace PconSrv.Server
         {
             bool prev_isAllConnected = false;
 
-            int currentIntervalSecs = 6;
+            int currentIntervalSecs = Globals.INTERVAL_SECS_NORMAL;
 
             // With Close removed from the system menu, users leave through ESC, which lets the
             // loop reach HandleLogout before the process ends.
@@ -171,18 +171,18 @@ namespace PconSrv.Server
                     
                     
                     // Log out after long period of inactivity, on the first error or with every 10th error (to allow for connection problem!)
-                    if ( Globals.gInactiveSeconds >= 24 * 60 * 60 || Globals.gBadCount == 1 || (Globals.gBadCount > 0 && Globals.gBadCount % 10 == 0))
+                    if ( Globals.gInactiveSeconds >= Globals.INACTIVITY_SECS_TOCAUSE_FAILSAFE_RECONNECT || Globals.gBadCount == 1 || (Globals.gBadCount > 0 && Globals.gBadCount % 10 == 0))
                     {
                         // Clearing the flag makes the next pass call ConnectionManager(true),
-                        // which stops the hub and logs out. 24*60*60 = 86400 s, one idle day.
+                        // which stops the hub and logs out, after one idle day (86400 s).
                         // Error counts 1, 10, 20, 30… also trigger it.
                         isAllConnected = false;
                     }
 
                     // Give up after too many consecutive errors
-                    if (Globals.gBadCount >= 72 * 60 / 10)
+                    if (Globals.gBadCount >= Globals.ERRORCOUNT_TOCAUSE_APPLICATIONSTOP)
                     {
-                        // 72 * 60 / 10 = 432 consecutive failed passes. The logged status is
+                        // 432 consecutive failed passes. The logged status is
                         // res.isOk from the last pass.
                         await _fileUtils.LogEvent($"Pconnect is giving up re-trying after {Globals.gBadCount} consequtive errors", res.isOk);
                         Terminate = true;
@@ -572,9 +572,9 @@ namespace PconSrv.Server
         public static async Task<bool> ProcessAnyOutTransactions()
         {
             var res = await _fileUtils.ProcessNextLinkFile(MyUtils.linkFileFolder, hubConnection);
-            // "NOTHING_CHANGED" marks an idle pass, which is not logged. isOk is returned either
+            // NOTHING_CHANGED marks an idle pass, which is not logged. isOk is returned either
             // way.
-            if (res.message != "NOTHING_CHANGED")
+            if (res.message != Globals.NOTHING_CHANGED)
             {
                 await _fileUtils.LogEvent(res.message, res.isOk);
             };

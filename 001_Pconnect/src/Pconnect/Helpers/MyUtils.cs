@@ -7,9 +7,9 @@ namespace Pconnect.Helpers
     public static class MyUtils
     {
         public const string cr = "\n";
-        public static string labManagerEmail = "labmanager@lab.example";
-        public static string labManagerPw = "YOUR_LAB_MANAGER_PASSWORD";
-        public static string sellerTeamUuid = "YOUR_SELLER_TEAM_UUID";
+        public static string labManagerEmail = Globals.labManagerEmail_default;
+        public static string labManagerPw = Globals.labManagerPw_default;
+        public static string sellerTeamUuid = Globals.sellerTeamUuid_default;
         public static readonly string ln = new string('-', 61);
         public static List<string> configInfoList = new List<string>();
         public static string testOutFileName = "testmessage.txt";

@@ -173,7 +173,7 @@ namespace Pconnect.Services
             // console to one page. For example, a combined count of 30 triggers a redraw, but 0
             // does not, and later lines at the same count do not clear it again.
             if (count > 0)
-                if (count % 15 == 0 && count != _lastClearCount)
+                if (count % Globals.TRANSACTIONSPERPAGE == 0 && count != _lastClearCount)
                 {
                     _lastClearCount = count;
                     Console.Clear();
@@ -206,7 +206,7 @@ namespace Pconnect.Services
             Console.Clear();
             Console.ForegroundColor = ConsoleColor.Green;
             Console.WriteLine($"{MyUtils.ln}");
-            Console.WriteLine($" PConnect V0.020");
+            Console.WriteLine($" {Globals.PCONNECT_VERSIONTEXT}");
             foreach (string line in MyUtils.configInfoList)
             {
                 Console.WriteLine(line);
@@ -226,25 +226,25 @@ namespace Pconnect.Services
         /// </summary>
         public async Task<int> GetResponseIntervalSeconds(int currentIntervalSecs, int inactiveSeconds, bool AlwaysDisplay)
         {
-            int secs = 6;
+            int secs = Globals.INTERVAL_SECS_NORMAL;
             if (Globals.gBadCount > 0)
             {
-                if (Globals.gBadCount < 360)
+                if (Globals.gBadCount < Globals.ERRORCOUNT_TOCAUSELONGSLEEP)
                 {
                     secs = Globals.gBadCount > 10 ? 60 : 30;
                 }
                 else
                 {
-                    secs = 600;
+                    secs = Globals.INTERVAL_SECS_LONGSLEEP;
                 }
                 await LogEvent($"Re-try interval : {secs} secs", true);
                 Console.WriteLine("Press ESC to quit.");
             }
             else
             {
-                if (inactiveSeconds > 600)
+                if (inactiveSeconds > Globals.INACTIVITY_SECS_TOCAUSESLOWINTERVAL)
                 {
-                    secs = 10;
+                    secs = Globals.INTERVAL_SECS_SLOW;
                 }
                 if (secs != currentIntervalSecs || AlwaysDisplay)
                 {
@@ -318,7 +318,7 @@ namespace Pconnect.Services
 
         public async Task<ResultPack> ProcessNextLinkFile(string path, HubConnection hubConnection)
         {
-            ResultPack res = new ResultPack { isOk = true, message = "NOTHING_CHANGED" };
+            ResultPack res = new ResultPack { isOk = true, message = Globals.NOTHING_CHANGED };
             List<string> lineList = new List<string>();
             string messageUuid = "";
             string orderUuid = "";
