@@ -23,7 +23,7 @@ namespace Pconnect
 
             // Built by concatenation, so SellerTeamUuid must not contain quotes or backslashes, or
             // the text will not parse.
-            string json2 = @"  { ""messageUuid"":""" + msgGuid
+            string json = @"  { ""messageUuid"":""" + msgGuid
                 + @""",""sentDateTime"": ""2021-05-05T16:57:15.000Z"",""messageType"":1, ""buyerTeamUuid"": ""f852c0c4-8d8f-4ebe-99e2-8eb3563eebef"","
                 + @"   ""buyerUserUuid"": ""604f629941ec55006a48b5ab"", ""sellerTeamUuid"": """ + SellerTeamUuid + @""","
                 + @" ""buyerUserRef"": ""sam B"",   ""sellerUserRef"": ""lee"",    ""orderUuid"": ""9abc5a0-8fdc-4b57-986f-6dbb2d7a1c2c"",   ""messageText"":""" +
@@ -32,16 +32,16 @@ namespace Pconnect
 
             // JsonDocument.Parse throws if the concatenated text is invalid. The TcMessage filled
             // below is not returned; only the raw string is.
-            using (JsonDocument doc = JsonDocument.Parse(json2))
+            using (JsonDocument doc = JsonDocument.Parse(json))
             {
                 JsonElement root = doc.RootElement;
 
-                CylaraMessage proMsg = JsonSerializer.Deserialize<CylaraMessage>(json2);
-                TcMessage md = new TcMessage(SellerTeamUuid, SD.MESSAGETYPE_FMBUYER, json2);
-                md.MessageUuid = proMsg.MessageUuid;
-                md.SentDateTime = proMsg.SentDateTime;
-                md.BuyerTeamUuid = proMsg.BuyerTeamUuid;
-                return json2 ;
+                CylaraMessage cylaraMessage = JsonSerializer.Deserialize<CylaraMessage>(json);
+                TcMessage tcMessage = new TcMessage(SellerTeamUuid, SD.MESSAGETYPE_FMBUYER, json);
+                tcMessage.MessageUuid = cylaraMessage.MessageUuid;
+                tcMessage.SentDateTime = cylaraMessage.SentDateTime;
+                tcMessage.BuyerTeamUuid = cylaraMessage.BuyerTeamUuid;
+                return json ;
             }
 
         }

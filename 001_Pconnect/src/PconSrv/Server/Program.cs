@@ -519,9 +519,9 @@ namespace PconSrv.Server
                 await hubConnection.SendAsync("AcknowledgeOrderReceived", MyUtils.sellerTeamUuid, orderUuid);
                 isok = true;
             }
-            catch (Exception exString)
+            catch (Exception ex)
             {
-                await _fileUtils.LogEvent("Unable to contact Tcon Server right now. " + exString.Message, false);
+                await _fileUtils.LogEvent("Unable to contact Tcon Server right now. " + ex.Message, false);
 
             }
 

@@ -53,9 +53,9 @@ namespace Pconnect.Services
                     JsonElement data = root.GetProperty("messageUuid");
                     messageUuid = data.GetString();
                     data = root.GetProperty("buyerTeamUuid");
-                    string temp = data.GetString();
+                    string buyerTeamUuid = data.GetString();
                     data = root.GetProperty("sellerTeamUuid");
-                    string mydata = data.GetString();
+                    string sellerTeamUuid = data.GetString();
                     data = root.GetProperty("buyerUserRef");
                     buyerUserRef = data.GetString();
                     data = root.GetProperty("sellerUserRef");
@@ -198,10 +198,10 @@ namespace Pconnect.Services
             await Task.Run(() => Console.WriteLine($"{line}"));
         }
 
-        public void WriteScreenHeader(bool newgPageCount, string connectionStatusText)
+        public void WriteScreenHeader(bool resetPageCount, string connectionStatusText)
         {
             // Passing true restarts the page count at 0; otherwise each redraw adds one.
-            Globals.gPageCount = newgPageCount ? 0 : Globals.gPageCount + 1;
+            Globals.gPageCount = resetPageCount ? 0 : Globals.gPageCount + 1;
 
             Console.Clear();
             Console.ForegroundColor = ConsoleColor.Green;
@@ -224,7 +224,7 @@ namespace Pconnect.Services
         /// With failures it is 30s for 1–10 failures, 60s for 11–359, and 600s from 360 up. The
         /// healthy-state notice prints only when the delay changes or a display is forced.
         /// </summary>
-        public async Task<int> GetResponseIntervalSeconds(int currentIntervalSecs, int inactiveSeconds, bool AlwaysDisplay)
+        public async Task<int> GetResponseIntervalSeconds(int currentIntervalSecs, int inactiveSeconds, bool alwaysDisplay)
         {
             int secs = Globals.INTERVAL_SECS_NORMAL;
             if (Globals.gBadCount > 0)
@@ -246,7 +246,7 @@ namespace Pconnect.Services
                 {
                     secs = Globals.INTERVAL_SECS_SLOW;
                 }
-                if (secs != currentIntervalSecs || AlwaysDisplay)
+                if (secs != currentIntervalSecs || alwaysDisplay)
                 {
                     await LogEvent($"Monitoring. Reponse time: {secs} seconds", true);
                     Console.WriteLine("Press ESC to quit.");
@@ -355,10 +355,10 @@ namespace Pconnect.Services
                     {
                         isTransaction = true;
                         string substr = file.Name.Substring(p+3);
-                        var Uuid = substr.Substring(0, 36);
+                        var uuid = substr.Substring(0, 36);
                         var attFileName = substr.Substring(37);
 
-                        res = await _myAttachService.PostAttachmentToCylara(Uuid, fullPathName, attFileName);
+                        res = await _myAttachService.PostAttachmentToCylara(uuid, fullPathName, attFileName);
                     }
                     // The marker checks are not exclusive; a name matching several sends several
                     // times, and the last result decides.

@@ -70,7 +70,7 @@ namespace Pconnect.Services
             string jsonText;
             JsonElement je;
             string sellerTeamUuid;
-            List<AttachmentFile> attachmentFileList1 = new List<AttachmentFile>();
+            List<AttachmentFile> newAttachmentFileList = new List<AttachmentFile>();
             ResultPack res = new ResultPack();
             res.isOk = false;
             string orderUuid="";
@@ -105,7 +105,7 @@ namespace Pconnect.Services
                             JsonElement.ArrayEnumerator jArr = je.EnumerateArray();
                             foreach (JsonElement jsonElement in jArr)
                             {
-                                attachmentFileList1.Add(new AttachmentFile()
+                                newAttachmentFileList.Add(new AttachmentFile()
                                     {
                                         path = jsonElement.GetProperty("path").GetString(),
                                         filename = jsonElement.GetProperty("filename").GetString(),
@@ -118,7 +118,7 @@ namespace Pconnect.Services
 
                         // The shared list is replaced only after every entry parsed, so a failure
                         // leaves the previous list in place.
-                        attachmentFileList = attachmentFileList1;
+                        attachmentFileList = newAttachmentFileList;
                         res.isOk = true;
                     }
                     catch (Exception e)
@@ -183,13 +183,13 @@ namespace Pconnect.Services
             string inboundFilePathname = ToFileNamePart("IN-" + MyUtils.MakeDateTimeString() + "-A-" + orderId + "-" + title + "-" + fileName);
             // linkFileFolder is expected to end with a separator, which ReadCmdLineArgs
             // guarantees.
-            string fILEPATHNAME = MyUtils.linkFileFolder + inboundFilePathname;
+            string filePathName = MyUtils.linkFileFolder + inboundFilePathname;
 
             var client = new RestClient(_cylaraApiUrlBaseUrl );
             client.Timeout = -1;
             var request = new RestRequest(SafeString("public" + '/' + title + '/' + fileName));
             request.AddHeader("Authorization", "Bearer " + _authService._cylaraAuthToken);
-            return await MyDownloadDataAsync(client, request, fILEPATHNAME );
+            return await MyDownloadDataAsync(client, request, filePathName );
         }
 
         public async Task<ResultPack> GetAttachmentFromCylaraStyle2(string orderId, string fileName, string path )
@@ -203,7 +203,7 @@ namespace Pconnect.Services
             string p = path.Replace('/', '_');
             string inboundFilePathname = ToFileNamePart("IN-" + MyUtils.MakeDateTimeString() + "-A-" + orderId + "-" + 
                p);
-            string fILEPATHNAME = MyUtils.linkFileFolder + inboundFilePathname;
+            string filePathName = MyUtils.linkFileFolder + inboundFilePathname;
 
             var client = new RestClient(_cylaraApiUrlBaseUrl );
             client.Timeout = -1;
@@ -211,7 +211,7 @@ namespace Pconnect.Services
             // never reached with null.
             var request = new RestRequest(SafeString(path ?? ""));
             request.AddHeader("Authorization", "Bearer " + _authService._cylaraAuthToken);
-            return await MyDownloadDataAsync(client, request, fILEPATHNAME);
+            return await MyDownloadDataAsync(client, request, filePathName);
         }
 
         public static async Task<ResultPack> MyDownloadDataAsync(RestClient client, RestRequest request, string filePathName )
