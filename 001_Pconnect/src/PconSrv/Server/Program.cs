@@ -100,7 +100,7 @@ namespace PconSrv.Server
 
                 // The listener needs its own thread because the main loop blocks in Thread.Sleep
                 // between passes.
-                Thread thdESCKey = new Thread(new ThreadStart(ListenerKeyBoardEvent));
+                Thread thdESCKey = new Thread(ListenerKeyBoardEvent);
                 thdESCKey.Name = "Thread_ListenForQuit";
                 thdESCKey.Start();
 
@@ -211,7 +211,7 @@ namespace PconSrv.Server
                 ConsoleWindow.QuickEditMode(false);
 
             // The exit handler sets Terminate and then holds exit for 3 s.
-            AppDomain.CurrentDomain.ProcessExit += new EventHandler(ProcessExitHandler);
+            AppDomain.CurrentDomain.ProcessExit += ProcessExitHandler;
             Console.Title = "PCONNECT_" + MyUtils.labManagerEmail.ToUpper();
             try
             {
@@ -409,8 +409,7 @@ namespace PconSrv.Server
                     // Their results are logged but never counted in gGoodCount or gBadCount.
                     if (isOk) // Attachments are optional. 
                     {
-                        ResultPack resultList = await _myAttachService.GetAttachmentsListForOrderAsync(_orderJson);
-                        res = resultList;
+                        res = await _myAttachService.GetAttachmentsListForOrderAsync(_orderJson);
                         if (res.isOk)
                         {
                             // Reads the service's attachmentFileList after
@@ -418,8 +417,7 @@ namespace PconSrv.Server
                             // logged.
                             foreach (MyAttachService.AttachmentFile attch in _myAttachService.attachmentFileList)
                             {
-                                ResultPack resultAttch = await _myAttachService.GetAttachmentFromCylaraStyle2(orderUuid, attch.filename, attch.path);
-                                res = resultAttch;
+                                res = await _myAttachService.GetAttachmentFromCylaraStyle2(orderUuid, attch.filename, attch.path);
                                 await _fileUtils.LogEvent($"Attachment received. " + res.message, res.isOk);
                             }
 
@@ -453,13 +451,11 @@ namespace PconSrv.Server
 
         private static async Task<ResultPack> HandleLogin()
         {
-            ResultPack res = new ResultPack();
-
             await _fileUtils.LogEvent("Trying to Login to TConServer...", true);
 
             LoginModel loginModel = new LoginModel { email = MyUtils.labManagerEmail, password = MyUtils.labManagerPw, sellerTeamUuid = MyUtils.sellerTeamUuid };
 
-            res =  await _authService.Login(loginModel);
+            ResultPack res = await _authService.Login(loginModel);
 
             return res;
         }
@@ -467,11 +463,9 @@ namespace PconSrv.Server
 
         private static async Task<ResultPack> HandleLogout()
         {
-            ResultPack res = new ResultPack();
-
             LoginModel loginModel = new LoginModel { email = MyUtils.labManagerEmail, password = MyUtils.labManagerPw, sellerTeamUuid = MyUtils.sellerTeamUuid };
 
-            res = await _authService.Logout(loginModel);
+            ResultPack res = await _authService.Logout(loginModel);
 
             return res;
         }
@@ -577,7 +571,7 @@ namespace PconSrv.Server
             if (res.message != Globals.NOTHING_CHANGED)
             {
                 await _fileUtils.LogEvent(res.message, res.isOk);
-            };
+            }
             return res.isOk;
         }
 

@@ -29,7 +29,6 @@ namespace Pconnect.Services
             _cylaraApiUrlBaseUrl = cylaraApiUrlBaseUrl;
             _myAttachService = myAttachService;
             _authService = authService;
-            _cylaraApiUrlBaseUrl = cylaraApiUrlBaseUrl;
             // Creating an instance resets the process-wide counters.
             Globals.gGoodCount = Globals.gBadCount = 0;
         }
@@ -46,7 +45,6 @@ namespace Pconnect.Services
                 using (var jsonDoc = JsonDocument.Parse(msgJSON))
                 {
                     JsonElement root = jsonDoc.RootElement;
-                    string jsonString = root.GetRawText();
 
                     // GetProperty throws when a key is missing, so a message without any of these
                     // fields is logged as failed and no file is written.
@@ -63,8 +61,6 @@ namespace Pconnect.Services
                     msgText = root.GetProperty("messageText").GetString();
                     string sentDateTime = root.GetProperty("sentDateTime").GetString();
                 }
-
-                byte[] jsonByteArray = System.Text.Encoding.ASCII.GetBytes(msgJSON);
 
                 // The timestamp is the only thing that makes the name unique, so two messages in
                 // the same timestamp unit would write to the same file.
@@ -111,16 +107,11 @@ namespace Pconnect.Services
                     // Orders nest their fields under "data", unlike messages, and all four fields
                     // must be present before anything is written.
                     var data = root.GetProperty("data");
-                    string jsonString = data.GetRawText();
 
-                    var temp1 = data.GetProperty("buyerUserUuid");
-                    string buyerUserUuid = temp1.GetString();
-                    var temp2 = data.GetProperty("sellerTeamUuid");
-                    string sellerTeamUuid = temp2.GetString();
-                    var temp = data.GetProperty("orderUuid");
-                    orderUuid = temp.GetString();
-                    var temp3 = data.GetProperty("behalfOf");
-                    behalfOf = temp3.GetString();
+                    string buyerUserUuid = data.GetProperty("buyerUserUuid").GetString();
+                    string sellerTeamUuid = data.GetProperty("sellerTeamUuid").GetString();
+                    orderUuid = data.GetProperty("orderUuid").GetString();
+                    behalfOf = data.GetProperty("behalfOf").GetString();
                 }
 
 
@@ -128,13 +119,12 @@ namespace Pconnect.Services
             }
             catch (Exception ex)
             {
-                res.message = res.message = $"{DateTime.Now} Failed. New Purchase Order:{orderUuid} Error:{ex}  ";
+                res.message = $"{DateTime.Now} Failed. New Purchase Order:{orderUuid} Error:{ex}  ";
             }
             if (res.isOk)
             {
                 try
                 {
-                    byte[] jsonByteArray = System.Text.Encoding.ASCII.GetBytes(orderJSON);
                     // The order uuid comes from the payload, and WriteFile rejects the name if it
                     // holds separator or invalid characters.
                     string fileName = $"IN-{MyUtils.MakeDateTimeString()}-O-{orderUuid}.txt";
@@ -195,7 +185,7 @@ namespace Pconnect.Services
 
             line = $"{dateString} {failMsg} {msg}";
 
-            await Task.Run(() => Console.WriteLine($"{line}"));
+            await Task.Run(() => Console.WriteLine(line));
         }
 
         public void WriteScreenHeader(bool resetPageCount, string connectionStatusText)
@@ -319,9 +309,6 @@ namespace Pconnect.Services
         public async Task<ResultPack> ProcessNextLinkFile(string path, HubConnection hubConnection)
         {
             ResultPack res = new ResultPack { isOk = true, message = Globals.NOTHING_CHANGED };
-            List<string> lineList = new List<string>();
-            string messageUuid = "";
-            string orderUuid = "";
             string fileFilter = "OUT*";
             string jsonText;
             bool isTransaction = false;
@@ -420,8 +407,6 @@ namespace Pconnect.Services
                 res.isOk = false;
                 Globals.gBadCount++;
             }
-            bool isok = res.isOk;
-
             return res;
 
         }

@@ -67,7 +67,6 @@ namespace Pconnect.Services
         public async Task<ResultPack> GetAttachmentsListForOrderAsync (string orderJSON)
         {
             JsonElement jsonElementRoot;
-            string jsonText;
             JsonElement je;
             string sellerTeamUuid;
             List<AttachmentFile> newAttachmentFileList = new List<AttachmentFile>();
@@ -85,8 +84,7 @@ namespace Pconnect.Services
                         {
                             // The order JSON must carry a "data" object; a missing property throws
                             // and leaves isOk false with the message below.
-                            jsonElementRoot = doc.RootElement.GetProperty("data"); ;
-                            jsonText = jsonElementRoot.GetRawText();
+                            jsonElementRoot = doc.RootElement.GetProperty("data");
                             je = jsonElementRoot.GetProperty("sellerTeamUuid");
                             sellerTeamUuid = je.GetString();
                             je = jsonElementRoot.GetProperty("orderUuid");
@@ -96,8 +94,7 @@ namespace Pconnect.Services
                         // though the first block already consumed the seller team and order ids.
                         using (JsonDocument doc = JsonDocument.Parse(orderJSON))
                         {
-                            jsonElementRoot = doc.RootElement.GetProperty("data"); ;
-                            jsonText = jsonElementRoot.GetRawText();
+                            jsonElementRoot = doc.RootElement.GetProperty("data");
                             // Each entry must have path, filename and an integer
                             // "fileAttachementType" (spelled this way in the JSON); one bad entry
                             // fails the whole list.
@@ -124,7 +121,7 @@ namespace Pconnect.Services
                     catch (Exception e)
                     {
                         // orderUuid is blank here when the failure happened before it was read.
-                        res.message = res.message = "Error in GetAttachmentsListForOrderAsync:" + orderUuid + " Error:" + e.Message +  "  ";
+                        res.message = "Error in GetAttachmentsListForOrderAsync:" + orderUuid + " Error:" + e.Message +  "  ";
                     }
                     return;
                 }
@@ -173,10 +170,6 @@ namespace Pconnect.Services
 
         public async Task<ResultPack> GetAttachmentFromCylara(string orderId, string fileName, string title)
         {
-            ResultPack res = new ResultPack()
-            {
-                isOk = false
-            };
             // The whole name, not just the parts, is sanitised, so any path separator inside title
             // or fileName becomes '_'. Example: order 42, title "x", file "a.pdf" gives
             // IN-20240101-120000000-A-42-x-a.pdf.
@@ -194,10 +187,6 @@ namespace Pconnect.Services
 
         public async Task<ResultPack> GetAttachmentFromCylaraStyle2(string orderId, string fileName, string path )
         {
-            ResultPack res = new ResultPack()
-            {
-                isOk = false
-            };
             // Slashes are turned into underscores first so the remote path can become a single
             // local file name.
             string p = path.Replace('/', '_');
