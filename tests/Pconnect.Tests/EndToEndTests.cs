@@ -55,20 +55,20 @@ public class EndToEndTests : IClassFixture<StubServer>
 
         try
         {
-            // P2, P4: the pending order is sent on connect, saved, acknowledged and its file fetched.
+            // Connect and new order: the pending order is sent on connect, saved, acknowledged and its file fetched.
             WaitForFile(folder, $"IN-*-O-{OrderUuid}.txt", order);
             WaitForFile(folder, $"IN-*-A-{OrderUuid}-orders_o1_crown.stl", "STL-DATA-1");
 
-            // P3
+            // Buyer message
             string message = $$"""{"messageUuid":"m-0001","sentDateTime":"2026-12-14T10:00:00.000Z","messageType":1,"buyerTeamUuid":"b-team","buyerUserUuid":"b-user","sellerTeamUuid":"{{StubServer.Seller}}","buyerUserRef":"sam B","sellerUserRef":"lee","orderUuid":"{{OrderUuid}}","messageText":"mind the shade","tag":""}""";
             await _stub.Http.PostAsync("buyer/message", new StringContent(message));
             WaitForFile(folder, "IN-*-M.txt", message);
 
-            // P5
+            // Buyer attachment
             await _stub.Http.PostAsync($"buyer/attachment/{StubServer.Seller}/{OrderUuid}/notes/rx.pdf", new StringContent("PDF-DATA"));
             WaitForFile(folder, $"IN-*-A-{OrderUuid}-notes-rx.pdf", "PDF-DATA");
 
-            // P6: one OUT file a pass, each removed once sent. Each is moved in whole, as the program may
+            // Outgoing link files: one a pass, each removed once sent. Each is moved in whole, as the program may
             // read the folder at any moment.
             void Drop(string name, string text)
             {
@@ -80,11 +80,11 @@ public class EndToEndTests : IClassFixture<StubServer>
             Drop($"OUT-20261214-100000002-A-{OrderUuid}-scan.stl", "SCAN");
             WaitFor(() => Directory.GetFiles(folder, "OUT*").Length == 0, "OUT files not sent");
 
-            // P7
+            // Buyer acknowledgement
             await _stub.Http.PostAsync($"buyer/ack/{StubServer.Seller}/OUT-20261214-100000000-M.txt", null);
             WaitFor(() => _stub.Log().Contains($"AcknowledgeMessageReceived {StubServer.Seller} OUT-20261214-100000000-M.txt"), "buyer ack not answered");
 
-            // P9
+            // Quit with ESC
             program.StandardInput.Write("\u001b");
             program.StandardInput.Flush();
             Assert.True(program.WaitForExit(60000), "program did not quit on ESC");
