@@ -417,7 +417,7 @@ namespace PconSrv.Server
                             // logged.
                             foreach (MyAttachService.AttachmentFile attch in _myAttachService.attachmentFileList)
                             {
-                                res = await _myAttachService.GetAttachmentFromCylaraStyle2(orderUuid, attch.filename, attch.path);
+                                res = await _myAttachService.GetAttachmentFromCylaraByPath(orderUuid, attch.filename, attch.path);
                                 await _fileUtils.LogEvent($"Attachment received. " + res.message, res.isOk);
                             }
 

@@ -185,7 +185,7 @@ namespace Pconnect.Services
             return await MyDownloadDataAsync(client, request, filePathName );
         }
 
-        public async Task<ResultPack> GetAttachmentFromCylaraStyle2(string orderId, string fileName, string path )
+        public async Task<ResultPack> GetAttachmentFromCylaraByPath(string orderId, string fileName, string path )
         {
             // Slashes are turned into underscores first so the remote path can become a single
             // local file name.
